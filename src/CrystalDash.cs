@@ -1,6 +1,5 @@
 using System;
 using Monocle;
-using MonoMod.Cil;
 using Microsoft.Xna.Framework;
 using Celeste;
 
